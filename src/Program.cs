@@ -483,10 +483,7 @@ static class Program
             }
 
             // Extract the patch to the client directory
-            await Task.Run(() =>
-            {
-                ZipFile.ExtractToDirectory(patchPath, ClientRelativeFolder, true);
-            });
+            await ZipFile.ExtractToDirectoryAsync(patchPath, ClientRelativeFolder, true);
 
             // Update version file
             File.WriteAllText(GameClientVersionFile, latestVersion.FileName);
@@ -651,7 +648,7 @@ static class Program
             string tempUpdateDir = Path.Combine(Path.GetTempPath(), "LauncherUpdate_" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(tempUpdateDir);
             
-            ZipFile.ExtractToDirectory(updateFile, tempUpdateDir, true);
+            ZipFile.ExtractToDirectory(updateFile, tempUpdateDir);
 
             // Create update/restart batch script - copy over current directory, preserving client files
             string updateScript = Path.Combine(AppContext.BaseDirectory, "__update_launcher.bat");

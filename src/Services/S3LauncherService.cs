@@ -112,8 +112,8 @@ namespace Rensanix.GameLauncher.Services
                     long totalBytes = totalSize > 0 ? totalSize : resumeFrom + contentLength;
                     long bytesDownloaded = resumeFrom;
 
-                    await using var stream = await response.Content.ReadAsStreamAsync();
-                    await using var fileStream = new FileStream(localPath, 
+                    using var stream = await response.Content.ReadAsStreamAsync();
+                    using var fileStream = new FileStream(localPath, 
                         resumeFrom > 0 ? FileMode.Append : FileMode.Create, 
                         FileAccess.Write);
 
@@ -370,5 +370,15 @@ namespace Rensanix.GameLauncher.Services
         public long LocalBytes { get; set; }
         public long ExpectedBytes { get; set; }
         public ValidationState State { get; set; }
+    }
+
+    public enum ValidationState
+    {
+        FileNotExists,
+        FileComplete,
+        FilePartial,
+        FileOversized,
+        ServerUnknownSize,
+        ValidationFailed
     }
 }
