@@ -12,5 +12,14 @@ namespace Rensanix.GameLauncher.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://cdn.game-downloads.example/downloads/versions.json")]
+        public string VersionsUrl {
+            get {
+                return ((string)(this["VersionsUrl"]));
+            }
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace Rensanix.GameLauncher.Services
 {
     public static class GameVersions
     {
-        private const string VERSIONS_URL = "https://cdn.game-downloads.example/downloads/versions.json";
+        private static readonly string VERSIONS_URL = Properties.Settings.Default.VersionsUrl;
         private static VersionsResponse? _cachedVersions;
         private static DateTime _lastFetch = DateTime.MinValue;
         private static readonly TimeSpan CacheTimeout = TimeSpan.FromMinutes(5);
