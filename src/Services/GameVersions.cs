@@ -27,7 +27,7 @@ namespace Rensanix.GameLauncher.Services
                 var response = await _httpClient.GetStringAsync(VERSIONS_URL);
                 var versions = JsonSerializer.Deserialize<VersionsResponse>(response, _jsonOptions);
                 
-                if (versions?.Game?.Version == null || versions?.Launcher?.Version == null)
+                if (string.IsNullOrEmpty(versions?.Game?.Version) || string.IsNullOrEmpty(versions?.Launcher?.Version))
                 {
                     throw new Exception("Invalid version data received");
                 }

@@ -158,7 +158,8 @@ namespace Rensanix.GameLauncher.Services
                 catch (Exception ex)
                 {
                     // Check if this is a network-related error
-                    bool isNetworkError = ex is HttpRequestException ||
+                    // A status the server answered with (no inner cause) is not a network error
+                    bool isNetworkError = ex is HttpRequestException { InnerException: not null } ||
                                         ex is TaskCanceledException ||
                                         ex is OperationCanceledException ||
                                         ex is System.Net.Sockets.SocketException ||
