@@ -599,9 +599,8 @@ static class Program
             var files = Directory.GetFiles(UpdatesRelativeFolder, "*.zip");
             if (!files.Any()) return;
 
-            // Find the standard "launcher.zip" update file
-            string? updateFile = files.FirstOrDefault(f =>
-                Path.GetFileName(f).Equals("launcher.zip", StringComparison.OrdinalIgnoreCase));
+            // Find the newest versioned "launcher-<version>.zip" update file
+            string? updateFile = GetLatestLauncherUpdateFile();
             if (updateFile == null) return;
 
             string currentVersion = FileVersionInfo?.FileVersion ?? "0.0.0";
