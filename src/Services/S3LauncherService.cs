@@ -9,8 +9,8 @@ namespace Rensanix.GameLauncher.Services
 {
     public class S3LauncherService : IDisposable
     {
-        // Static shared HttpClient to prevent socket exhaustion
-        private static readonly HttpClient _httpClient = new HttpClient();
+        // One HttpClient per service, reused for all its requests: its timeout can only be set before the first
+        private readonly HttpClient _httpClient = new HttpClient();
 
         private readonly S3Configuration _config;
         private bool _disposed = false;
@@ -345,7 +345,7 @@ namespace Rensanix.GameLauncher.Services
 
         protected virtual void Dispose(bool disposing)
         {
-            // HttpClient is static and shared, so it is not disposed here
+            if (disposing) _httpClient.Dispose();
             _disposed = true;
         }
     }

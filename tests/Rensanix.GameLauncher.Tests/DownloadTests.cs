@@ -6,8 +6,7 @@ namespace Rensanix.GameLauncher.Tests;
 
 public class DownloadTests
 {
-    // One service for the test process: its shared HttpClient takes the timeout only before the first request
-    private static readonly S3LauncherService Service = new(new S3Configuration
+    private readonly S3LauncherService Service = new(new S3Configuration
     {
         MaxRetryAttempts = 2,
         MaxNetworkRetryAttempts = 3,
@@ -33,8 +32,9 @@ public class DownloadTests
         Assert.Equal("bytes=1000-", release.Server.LastRange);
         Assert.Equal(served, File.ReadAllBytes(local));
 
+        // A second service, made after the first has sent its requests
         var reports = new Reports();
-        Assert.True((await Service.DownloadFileAsync(url, local, reports)).Success);
+        Assert.True((await new S3LauncherService(new S3Configuration()).DownloadFileAsync(url, local, reports)).Success);
         Assert.Equal("Download already complete", Assert.Single(reports).StatusMessage);
 
         File.WriteAllBytes(local, served.Concat(new byte[10]).ToArray());
