@@ -9,6 +9,7 @@ static class Program
 {
     private static S3LauncherService? _s3Service;
     private static S3Configuration _s3Config = new S3Configuration();
+    private static string? _downloadedClientFile;
     
     public static bool IsRunning { get; private set; } = true;
     public static string MainUrl { get; } = "http://app.example/";
@@ -341,6 +342,8 @@ static class Program
                 return localPath;
             }
             
+            SetPrimaryButtonState(PrimaryButtonState.LauncherUpdateAvailable);
+            IsDownloadingNewLauncher = false;
             return null;
         }
         catch (Exception)
@@ -525,8 +528,8 @@ static class Program
             // Trigger installation check exactly when we reach 100%
             if (p.PercentComplete >= 100 && !downloadCompleted)
             {
-                // Write version file WHEN download completes
-                File.WriteAllText(GameClientVersionFile, latestVersion.FileName);
+                // Remember the downloaded file; InstallNewClientAsync writes the version file once it is installed
+                _downloadedClientFile = latestVersion.FileName;
                 downloadCompleted = true;
             }
             
@@ -553,6 +556,7 @@ static class Program
         else
         {
             MainForm.DownloadStatusLabel.Text = $"Download failed: {result.ErrorMessage}";
+            SetPrimaryButtonState(await CheckClientUpdateStateAsync());
         }
 
         IsDownloadingNewClient = false;
@@ -564,8 +568,8 @@ static class Program
         
         try
         {
-            var newClientFile = await File.ReadAllTextAsync(GameClientVersionFile);
-            newClientFile = "./" + newClientFile;
+            if (_downloadedClientFile == null) return;
+            var newClientFile = Path.Combine(AppContext.BaseDirectory, _downloadedClientFile);
             
             if (!File.Exists(newClientFile)) return;
                 
@@ -580,6 +584,7 @@ static class Program
                 ZipFile.ExtractToDirectory(newClientFile, ClientRelativeFolder + @"/");
             });
             
+            File.WriteAllText(GameClientVersionFile, _downloadedClientFile);
             File.Delete(newClientFile);
             
             MainForm.DownloadStatusLabel.Text = "The install is complete!";
@@ -612,10 +617,10 @@ static class Program
             }
             catch (Exception)
             {
-                latestVersion = "1.0.0";
+                latestVersion = ExtractVersionFromUpdateFileName(updateFile);
             }
 
-            // Only install when S3 offers a newer version
+            // Only install when S3 (or, when it can't be reached, the update file) offers a newer version
             if (new Version(latestVersion) <= new Version(currentVersion)) return;
 
             bool isArchiveValid = true;

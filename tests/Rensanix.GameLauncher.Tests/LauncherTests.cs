@@ -29,6 +29,11 @@ public class LauncherTests
     {
         using var release = new Release("1.1.0");
         using var run = new LauncherRun(release.VersionsUrl);
+        File.Move(Path.Combine(release.Folder, "game-1.1.0.zip"), Path.Combine(release.Folder, "away.zip"));
+        run.Click("Download Game");
+        LauncherRun.Until(() => run.Window.ButtonText == "Download Game", "Download Game again after a failed download");
+        Assert.Contains(run.Window.DownloadTexts, text => text.StartsWith("Download failed: ") && text.Contains("404"));
+        File.Move(Path.Combine(release.Folder, "away.zip"), Path.Combine(release.Folder, "game-1.1.0.zip"));
         run.Click("Download Game");
         LauncherRun.Until(() => run.Window.ButtonText == "Play", "Play");
 
@@ -72,6 +77,10 @@ public class LauncherTests
     {
         using var release = new Release("1.1.0", launcher: "1.0.1.0");
         using var run = new LauncherRun(release.VersionsUrl, "game-1.1.0.zip");
+        File.Move(Path.Combine(release.Folder, "launcher-1.0.1.0.zip"), Path.Combine(release.Folder, "away.zip"));
+        run.Click("Download Launcher Update");
+        LauncherRun.Until(() => run.Window.ButtonText == "Download Launcher Update", "Download Launcher Update again after a failed download");
+        File.Move(Path.Combine(release.Folder, "away.zip"), Path.Combine(release.Folder, "launcher-1.0.1.0.zip"));
         run.Click("Download Launcher Update");
         run.Click("Install Launcher Update");
 
