@@ -55,7 +55,7 @@ namespace Rensanix.GameLauncher.Services
                         Directory.CreateDirectory(directory);
                     }
 
-                    // STEP 1: Validate existing file before any download attempt
+                    // Validate existing file before any download attempt
                     var validation = await ValidateExistingFileAsync(url, localPath);
                     if (validation.IsComplete)
                     {
@@ -77,7 +77,7 @@ namespace Rensanix.GameLauncher.Services
                         validation.LocalBytes = 0;
                     }
                     
-                    // STEP 2: Download only what's needed
+                    // Download only what's needed
                     long resumeFrom = validation.NeedsDownload ? 
                         validation.LocalBytes : 0;
                     long totalSize = validation.ExpectedBytes > 0 ? 
@@ -212,8 +212,7 @@ namespace Rensanix.GameLauncher.Services
                     else
                     {
                         // Fail after exhausting retries
-                        string errorMessage2 = ex?.Message ?? "Unknown error";
-                        return new DownloadResult { Success = false, ErrorMessage = errorMessage2 };
+                        return new DownloadResult { Success = false, ErrorMessage = ex.Message ?? "Unknown error" };
                     }
                 }
             }
@@ -264,7 +263,6 @@ namespace Rensanix.GameLauncher.Services
                             State = ValidationState.ServerUnknownSize
                         };
                     
-                    // SMART VALIDATION LOGIC:
                     if (localBytes >= serverBytes.Value)
                     {
                         // File is same size or larger - check if complete
@@ -304,7 +302,7 @@ namespace Rensanix.GameLauncher.Services
             }
             catch (Exception)
             {
-                // SAFE FALLBACK: If validation fails, be conservative
+                // If validation fails, be conservative
                 return new FileValidationResult
                 {
                     IsComplete = false,
@@ -333,8 +331,7 @@ namespace Rensanix.GameLauncher.Services
         {
             // Exponential backoff: 2s multiplied by 1.5 per retry, capped at MaxRetryDelay
             // This gives quick reconnection for brief outages, less aggressive for longer ones
-            var exponentialDelay = TimeSpan.FromSeconds(Math.Min(2 * Math.Pow(1.5, retryCount), _config.MaxRetryDelay.TotalSeconds));
-            return exponentialDelay;
+            return TimeSpan.FromSeconds(Math.Min(2 * Math.Pow(1.5, retryCount), _config.MaxRetryDelay.TotalSeconds));
         }
 
         public void Dispose()
