@@ -11,13 +11,13 @@ namespace Rensanix.GameLauncher
 
         private void ClickHereToDownload_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            if (sender is LinkLabel button)
+            if (sender is LinkLabel linkLabel)
             {
-                if (button.Text == "New launcher available, click here to download.")
+                if (linkLabel.Text == Program.NewLauncherAvailableText)
                 {
                     DownloadNewestVersionAsync();
                 }
-                else if (button.Text == "Restart to install new launcher")
+                else if (linkLabel.Text == Program.RestartToInstallNewLauncherText)
                 {
                     Program.InstallLauncherUpdateAndRestart();
                 }
@@ -67,20 +67,20 @@ namespace Rensanix.GameLauncher
             }
 
             // Dispatch matches the button text exactly, so code that relabels the button must use
-            // one of these strings verbatim. Any other text only disables it.
+            // one of these texts. Any other text only disables it.
             switch (button.Text)
             {
-                case "Download Launcher Update":
+                case Program.DownloadLauncherText:
                     DownloadLauncherUpdateAsync();
                     break;
-                case "Install Launcher Update":
+                case Program.InstallLauncherText:
                     Program.InstallLauncherUpdateAndRestart();
                     break;
-                case "Download Game":
-                case "Update":
+                case Program.DownloadGameText:
+                case Program.UpdateGameText:
                     DownloadLatestClientAsync();
                     break;
-                case "Play":
+                case Program.PlayGameText:
                     Program.StartGame();
                     break;
             }
