@@ -130,7 +130,7 @@ static class Program
     private static void Initialize()
     {
         FileVersionInfo = FileVersionInfo.GetVersionInfo(AppContext.BaseDirectory + LauncherExeFile);
-        string? version = FileVersionInfo.FileVersion ?? "0.0.0";
+        string version = FileVersionInfo.FileVersion ?? "0.0.0";
         
         MainForm.Text = "Legends of Renrinex Launcher (" + version + ")";
         MainForm.VersionLabel.Hide();
@@ -205,12 +205,12 @@ static class Program
             // 1. If update available on S3 but no local file for that version → Show "Download Launcher Update"
             // 2. If update available on S3 and the local file for that version exists → Show "Install Launcher Update"
             
-            if (expectedUpdateFile == null & hasUpdate)
+            if (expectedUpdateFile == null && hasUpdate)
             {
                 // Update available on S3 but no local file
                 return PrimaryButtonState.LauncherUpdateAvailable;
             }
-            else if (expectedUpdateFile != null & hasUpdate)
+            else if (expectedUpdateFile != null && hasUpdate)
             {
                 // We have an update file and S3 confirms an update is available
                 return PrimaryButtonState.LauncherReadyToInstall;
